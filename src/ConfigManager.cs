@@ -33,7 +33,7 @@ public class ConfigManager : MonoBehaviour
         LanguageConfig();  
 
         float savedMusicVolume = PlayerPrefs.GetFloat("MusicVolume", defaultVolume);
-        float savedSoundVolume = PlayerPrefs.GetFloat("SoundVolume", defaultVolume);
+        float savedSoundVolume = PlayerPrefs.GetFloat("SoundEffectVolume", defaultVolume);
         
         musicSlider.value = savedMusicVolume;
         soundSlider.value = savedSoundVolume;
@@ -68,7 +68,7 @@ public class ConfigManager : MonoBehaviour
 
     public void SaveSoundChanges()
     {
-        PlayerPrefs.SetFloat("SoundVolume", soundSlider.value);
+        PlayerPrefs.SetFloat("SoundEffectVolume", soundSlider.value);
         PlayerPrefs.Save();
         AudioManager.Instance.SetSoundEffectVolume(soundSlider.value);
     }

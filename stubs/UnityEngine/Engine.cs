@@ -145,7 +145,7 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
-        internal Component AddComponent(Type type)
+        public Component AddComponent(Type type)
         {
             Component component = (Component)Activator.CreateInstance(type);
             Attach(component);

@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+/// <summary>
+/// The scene table: the objects and game scripts each scene holds. The scenes themselves are not
+/// shipped, so building one does what Unity's deserialisation does: the objects are made inactive,
+/// each null serialized field of a game script is filled, then the objects are activated in table
+/// order (Awake runs in that order, Start on the next frame).
+/// </summary>
+public static class Scenes
+{
+    /// <summary>One game script, on an object named after it unless another is given.</summary>
+    public sealed class Entry
+    {
+        public Type Script;
+        public string ObjectName;
+        public Action<MonoBehaviour> Setup;
+    }
+
+    static Entry S<T>(Action<T> setup = null, string on = null) where T : MonoBehaviour =>
+        new Entry { Script = typeof(T), ObjectName = on ?? typeof(T).Name, Setup = setup == null ? null : b => setup((T)b) };
+
+    public static readonly Dictionary<string, Entry[]> Table = new Dictionary<string, Entry[]>
+    {
+        ["MainScene"] = new[] { S<MainScene>(m => m.modalNotificationCanvas.SetActive(false)), S<SettingsManager>() },
+        ["Configuration"] = new[] { S<ConfigManager>(), S<SettingsManager>() },
+        ["MainMenu"] = new[] { S<MainMenu>() },
+    };
+
+    /// <summary>Every scene also holds these; later copies remove themselves, as the scripts do.</summary>
+    static readonly Entry[] everyScene = { S<LocalizationManager>(), S<AudioManager>() };
+
+    public static void Build(string scene)
+    {
+        if (!Table.TryGetValue(scene, out Entry[] entries))
+        {
+            Debug.LogError("No scene named " + scene);
+            return;
+        }
+        List<Entry> all = everyScene.Concat(entries).ToList();
+        List<GameObject> roots = new List<GameObject>();
+        List<MonoBehaviour> scripts = new List<MonoBehaviour>();
+        foreach (Entry entry in all)
+        {
+            GameObject root = roots.FirstOrDefault(r => r.name == entry.ObjectName);
+            if (root == null)
+            {
+                root = new GameObject(entry.ObjectName);
+                root.SetActive(false);
+                roots.Add(root);
+            }
+            scripts.Add((MonoBehaviour)root.AddComponent(entry.Script));
+        }
+        foreach (MonoBehaviour script in scripts)
+        {
+            Fill(script, roots, scripts);
+        }
+        for (int i = 0; i < all.Count; i++)
+        {
+            all[i].Setup?.Invoke(scripts[i]);
+        }
+        foreach (GameObject root in roots)
+        {
+            root.SetActive(true);
+        }
+    }
+
+    /// <summary>
+    /// A GameObject field gets the scene's object of that name or a new child named as the field (a
+    /// prefab is kept outside the scene); an engine or UI component field gets a new child with that
+    /// component; a game-script field gets the scene's script of that type; an AudioClip a blank clip.
+    /// </summary>
+    static void Fill(MonoBehaviour script, List<GameObject> roots, List<MonoBehaviour> scripts)
+    {
+        foreach (FieldInfo field in script.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+        {
+            if (!(field.IsPublic || field.IsDefined(typeof(SerializeField))) || field.GetValue(script) != null)
+            {
+                continue;
+            }
+            Type type = field.FieldType;
+            object value =
+                type == typeof(GameObject) ? roots.FirstOrDefault(r => r.name == field.Name) ?? (field.Name.EndsWith("Prefab") ? Host.Asset(field.Name) : Child(script, field.Name))
+                : type == typeof(AudioClip) ? new AudioClip { name = field.Name }
+                : typeof(MonoBehaviour).IsAssignableFrom(type) ? scripts.FirstOrDefault(type.IsInstanceOfType)
+                : typeof(Transform).IsAssignableFrom(type) ? Child(script, field.Name).transform
+                : typeof(Component).IsAssignableFrom(type) ? Child(script, field.Name).AddComponent(type)
+                : null;
+            if (value is AudioSource source)
+            {
+                source.clip = new AudioClip { name = field.Name };
+            }
+            if (value != null)
+            {
+                field.SetValue(script, value);
+            }
+        }
+    }
+
+    static GameObject Child(Component parent, string name)
+    {
+        GameObject child = new GameObject(name);
+        child.transform.SetParent(parent.transform, false);
+        return child;
+    }
+}

@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+
+/// <summary>
+/// Each test works on its own copy of the built Assets folder (database, resources, PlayerPrefs
+/// beside it) with the engine reset, and keeps what the scripts log.
+/// </summary>
+public abstract class GameTest : IDisposable
+{
+    readonly string root = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+    readonly TextWriter console = Console.Error;
+    protected readonly StringWriter log = new StringWriter();
+
+    protected GameTest()
+    {
+        Host.Reset();
+        Copy(Path.Combine(AppContext.BaseDirectory, "Assets"), Path.Combine(root, "Assets"));
+        Application.dataPath = Path.Combine(root, "Assets");
+        Host.BuildScene = Scenes.Build;
+        Console.SetError(log);
+    }
+
+    public void Dispose()
+    {
+        Host.Reset();
+        Console.SetError(console);
+        Directory.Delete(root, true);
+    }
+
+    static void Copy(string from, string to)
+    {
+        Directory.CreateDirectory(to);
+        foreach (string file in Directory.GetFiles(from))
+        {
+            File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+        }
+        foreach (string folder in Directory.GetDirectories(from))
+        {
+            Copy(folder, Path.Combine(to, Path.GetFileName(folder)));
+        }
+    }
+
+    protected static void Run(params string[] commands)
+    {
+        foreach (string command in commands)
+        {
+            Player.Run(command);
+        }
+    }
+
+    /// <summary>The active object of that name, without making one as GameObject.Find would.</summary>
+    protected static GameObject Active(string name) => Host.Objects.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+
+    protected static string Text(string name) => Active(name).GetComponent<TMP_Text>().text;
+
+    protected static T Script<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
+
+    protected string Errors => string.Join("\n", log.ToString().Split('\n').Where(l => l.StartsWith("[Exception]") || l.StartsWith("[Error]")));
+}
