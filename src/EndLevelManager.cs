@@ -34,7 +34,7 @@ public class EndLevelManager : MonoBehaviour
     void Start()
     {
         // Inicializar la conexión a la base de datos
-        string filePath = Path.Combine(Application.streamingAssetsPath, "TheDreamTeamDB.db");
+        string filePath = Path.Combine(Application.streamingAssetsPath, "GalviTraDB.db");
         connection = "URI=file:" + filePath;
 
         AudioSource[] audios = GetComponents<AudioSource>();

@@ -24,7 +24,7 @@ public class ResourceManager : MonoBehaviour
     void Awake()
     {
         // Obtén la ruta correcta a la base de datos en StreamingAssets
-        string dbPath = Path.Combine(Application.streamingAssetsPath, "TheDreamTeamDB.db");
+        string dbPath = Path.Combine(Application.streamingAssetsPath, "GalviTraDB.db");
 
         // Every query in this class opens a connection on this string, so Awake must run before
         // any other method is called.

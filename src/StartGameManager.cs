@@ -34,7 +34,7 @@ public class StartGameManager : MonoBehaviour
     {
         // The database is read from the streaming assets folder, so this screen and the level
         // screen open the same file.
-        string path = Path.Combine(Application.streamingAssetsPath, "TheDreamTeamDB.db");
+        string path = Path.Combine(Application.streamingAssetsPath, "GalviTraDB.db");
         connection = "URI=file:" + path;
         
         modalNotificationCanvas.SetActive(false);

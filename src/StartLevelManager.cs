@@ -24,7 +24,7 @@ public class StartLevelManager : MonoBehaviour
 
     void Start()
     {
-        string path = Path.Combine(Application.streamingAssetsPath, "TheDreamTeamDB.db");
+        string path = Path.Combine(Application.streamingAssetsPath, "GalviTraDB.db");
         connection = "URI=file:" + path;
 
         // The first AudioSource is the typing loop and the second the button sound; with fewer

@@ -95,7 +95,7 @@ public class UpdateCustomizeCardsManager : MonoBehaviour
         LanguageConfig();
 
         // The connection string must be set before the two loads below, because both open it.
-        string dbPath = System.IO.Path.Combine(Application.streamingAssetsPath, "TheDreamTeamDB.db");
+        string dbPath = System.IO.Path.Combine(Application.streamingAssetsPath, "GalviTraDB.db");
         connection = "URI=file:" + dbPath;
         // The popup canvas starts hidden. Load errors reported by LoadCardData then reopen it.
         modalNotificationCanvas.SetActive(false);

@@ -59,7 +59,7 @@ public class UpdateRandomCardsManager : MonoBehaviour
         LocalizationManager.Instance.OnLanguageChanged += LanguageConfig;
         LanguageConfig();  
 
-        string dbPath = System.IO.Path.Combine(Application.streamingAssetsPath, "TheDreamTeamDB.db");
+        string dbPath = System.IO.Path.Combine(Application.streamingAssetsPath, "GalviTraDB.db");
         connection = "URI=file:" + dbPath;
         modalNotificationCanvas.SetActive(false);
         ShowTab("texts");   

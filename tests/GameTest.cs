@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Mono.Data.Sqlite;
 using TMPro;
 using UnityEngine;
 
@@ -57,6 +59,29 @@ public abstract class GameTest : IDisposable
     protected static string Text(string name) => Active(name).GetComponent<TMP_Text>().text;
 
     protected static T Script<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
+
+    /// <summary>Runs SQL on the test's database; returns each row's values.</summary>
+    protected static List<object[]> Sql(string sql)
+    {
+        using (SqliteConnection connection = new SqliteConnection("URI=file:" + Application.streamingAssetsPath + "/GalviTraDB.db"))
+        {
+            connection.Open();
+            using (SqliteCommand command = new SqliteCommand(sql, connection))
+            using (SqliteDataReader reader = command.ExecuteReader())
+            {
+                List<object[]> rows = new List<object[]>();
+                while (reader.Read())
+                {
+                    object[] row = new object[reader.FieldCount];
+                    reader.GetValues(row);
+                    rows.Add(row);
+                }
+                return rows;
+            }
+        }
+    }
+
+    protected static object Value(string sql) => Sql(sql).Select(r => r[0]).FirstOrDefault();
 
     protected string Errors => string.Join("\n", log.ToString().Split('\n').Where(l => l.StartsWith("[Exception]") || l.StartsWith("[Error]")));
 }
