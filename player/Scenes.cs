@@ -28,6 +28,8 @@ public static class Scenes
         ["MainScene"] = new[] { S<MainScene>(m => m.modalNotificationCanvas.SetActive(false)), S<SettingsManager>() },
         ["Configuration"] = new[] { S<ConfigManager>(), S<SettingsManager>() },
         ["MainMenu"] = new[] { S<MainMenu>() },
+        ["Login"] = new[] { S<LoginManager>() },
+        ["Register"] = new[] { S<RegisterManager>() },
     };
 
     /// <summary>Every scene also holds these; later copies remove themselves, as the scripts do.</summary>

@@ -143,9 +143,8 @@ public class RegisterManager : MonoBehaviour {
         if (isValid) {
             SaveUser(Username, Email, Password);
 
+            // Ends on the OK popup once the email is sent, or on the email error if it is not.
             SendConfirmationEmail(Email, Username);
-
-            ShowPopup("OK");
         }
     }
     private IEnumerator PlaySoundAndLoadScene(string sceneName) {
@@ -212,7 +211,7 @@ public class RegisterManager : MonoBehaviour {
 
     }
 
-    private string HashPassword(string password) {
+    public static string HashPassword(string password) {
         using (SHA256 sha256 = SHA256.Create()) {
             byte[] bytes = sha256.ComputeHash(Encoding.UTF8.GetBytes(password));
 
@@ -228,8 +227,9 @@ public class RegisterManager : MonoBehaviour {
     void SendConfirmationEmail(string recipientEmail, string userName) {
         string senderEmail = "game.notifications@mail.example";
         string senderPassword = "SMTP_PASSWORD_PLACEHOLDER";
-        string smtpServer = "smtp.gmail.com";
-        int smtpPort = 587;
+        // The server comes from the settings SMTP_SERVER and SMTP_PORT, with these defaults.
+        string smtpServer = Environment.GetEnvironmentVariable("SMTP_SERVER") ?? "smtp.gmail.com";
+        int smtpPort = int.TryParse(Environment.GetEnvironmentVariable("SMTP_PORT"), out int port) ? port : 587;
 
         string subject = this.titleEmail;
         string body = this.contentEmail + " " + recipientEmail + " - " + userName;
@@ -247,6 +247,7 @@ public class RegisterManager : MonoBehaviour {
             };
 
             smtpClient.Send(mail);
+            ShowPopup("OK");
         } catch (Exception) {
             ShowPopup("errorEmail");
         }
