@@ -30,7 +30,38 @@ public static class Scenes
         ["MainMenu"] = new[] { S<MainMenu>() },
         ["Login"] = new[] { S<LoginManager>() },
         ["Register"] = new[] { S<RegisterManager>() },
+        ["StartGame"] = new[] { S<StartGameManager>(TwoAudioSources) },
+        ["StartLevel"] = new[] { S<StartLevelManager>(TwoAudioSources) },
+        ["MainGame"] = new[] { S<ResourceManager>(), S<GameManager>(Tune), S<CardController>(on: "cardGameObject"), S<ScoreDisplay>(), S<InterfaceManager>(), S<HoverUIHandler>() },
+        ["PauseMenu"] = new[] { S<PauseManager>() },
+        ["InformationGame"] = new[] { S<InfoScreenManager>() },
+        ["RecordGame"] = new[] { S<RecordScreenManager>() },
+        ["LevelRanking"] = new[] { S<ResourceManager>(), S<LevelRankingManager>() },
+        ["EndLevel"] = new[] { S<EndLevelManager>(TwoAudioSources) },
+        ["EndGame"] = new[] { S<EndGameManager>(TwoAudioSources) },
+        ["EndGameRanking"] = new[] { S<ResourceManager>(), S<EndGameRankingManager>() },
     };
+
+    /// <summary>The story screens take their typing and button sounds from GetComponents&lt;AudioSource&gt;().</summary>
+    static void TwoAudioSources(MonoBehaviour screen)
+    {
+        screen.gameObject.AddComponent<AudioSource>().clip = new AudioClip { name = "typing" };
+        screen.gameObject.AddComponent<AudioSource>().clip = new AudioClip { name = "button" };
+    }
+
+    /// <summary>The card's tuning values, as set on GameManager and TutorialManager in the scenes.</summary>
+    static void Tune(MonoBehaviour manager)
+    {
+        (string, object)[] values =
+        {
+            ("fMovingSpeed", 0.5f), ("fSideTrigger", 1.5f), ("fSideMargin", 0.5f), ("divideValue", 1f),
+            ("backgroundDivideValue", 1f), ("fRotationCoefficient", -5f), ("textColor", Color.white), ("actionBackgroundColor", new Color(0f, 0f, 0f))
+        };
+        foreach ((string field, object value) in values)
+        {
+            manager.GetType().GetField(field).SetValue(manager, value);
+        }
+    }
 
     /// <summary>Every scene also holds these; later copies remove themselves, as the scripts do.</summary>
     static readonly Entry[] everyScene = { S<LocalizationManager>(), S<AudioManager>() };

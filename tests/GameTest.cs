@@ -22,6 +22,8 @@ public abstract class GameTest : IDisposable
         Copy(Path.Combine(AppContext.BaseDirectory, "Assets"), Path.Combine(root, "Assets"));
         Application.dataPath = Path.Combine(root, "Assets");
         Host.BuildScene = Scenes.Build;
+        // A fresh run: LevelLogger numbers a play's logs by a counter kept in memory.
+        ((System.Collections.IDictionary)typeof(LevelLogger).GetField("playLevelCounter", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
         Console.SetError(log);
     }
 
