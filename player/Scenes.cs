@@ -40,7 +40,21 @@ public static class Scenes
         ["EndLevel"] = new[] { S<EndLevelManager>(TwoAudioSources) },
         ["EndGame"] = new[] { S<EndGameManager>(TwoAudioSources) },
         ["EndGameRanking"] = new[] { S<ResourceManager>(), S<EndGameRankingManager>() },
+        ["Tutorial"] = new[] { S<TutorialManager>(Tune), S<CardTutorialController>(on: "cardGameObject"), S<ScoreDisplayTutorial>(), S<InterfaceTutorialManager>(), S<HoverUIHandlerTutorial>() },
+        ["LoadGame"] = new[] { S<LoadGameManager>() },
+        ["Rankings"] = new[] { S<RankingsMenuManager>() },
+        ["RankingTop10"] = new[] { S<RankingTop10Manager>(m => SixTexts(m.entryRowPrefab)) },
+        ["PersonalRanking"] = new[] { S<PersonalRankingManagerUserOnly>(m => SixTexts(m.entryRowPrefab)) },
     };
+
+    /// <summary>A ranking row prefab: position, user, play, score, time and date texts.</summary>
+    static void SixTexts(GameObject row)
+    {
+        foreach (string column in new[] { "Position", "User", "Play", "Score", "Time", "Date" })
+        {
+            Child(row.transform, column + "Text").AddComponent<TMPro.TextMeshProUGUI>();
+        }
+    }
 
     /// <summary>The story screens take their typing and button sounds from GetComponents&lt;AudioSource&gt;().</summary>
     static void TwoAudioSources(MonoBehaviour screen)
