@@ -45,7 +45,32 @@ public static class Scenes
         ["Rankings"] = new[] { S<RankingsMenuManager>() },
         ["RankingTop10"] = new[] { S<RankingTop10Manager>(m => SixTexts(m.entryRowPrefab)) },
         ["PersonalRanking"] = new[] { S<PersonalRankingManagerUserOnly>(m => SixTexts(m.entryRowPrefab)) },
+        ["CustomizeMain"] = new[] { S<CustomizedManager>() },
+        ["CustomizeCardsMain"] = new[] { S<CustomizedCardsManager>() },
+        ["CreateCustomizeCards"] = new[] { S<EventCardCreatorManager>() },
+        ["ListCustomizeCards"] = new[] { S<ListCustomizeCardsManager>() },
+        ["UpdateCustomizeCards"] = new[] { S<UpdateCustomizeCardsManager>() },
+        ["RandomCardsMain"] = new[] { S<RandomCardsManager>() },
+        ["CreateRandomCards"] = new[] { S<RandomCardCreatorManager>() },
+        ["ListRandomCards"] = new[] { S<ListRandomCardsManager>() },
+        ["UpdateRandomCards"] = new[] { S<UpdateRandomCardsManager>() },
+        ["DropdownSample"] = new[] { S<DropdownSample>(TwoDropdowns) },
     };
+
+    /// <summary>DropdownSample's dropdowns hold three options; the one with a placeholder starts with none chosen.</summary>
+    static void TwoDropdowns(DropdownSample sample)
+    {
+        foreach (string name in new[] { "dropdownWithoutPlaceholder", "dropdownWithPlaceholder" })
+        {
+            TMPro.TMP_Dropdown dropdown = sample.transform.Find(name).GetComponent<TMPro.TMP_Dropdown>();
+            dropdown.AddOptions(new List<string> { "A", "B", "C" });
+            if (name == "dropdownWithPlaceholder")
+            {
+                dropdown.placeholder = Child(dropdown.transform, "Placeholder").AddComponent<TMPro.TextMeshProUGUI>();
+                dropdown.value = -1;
+            }
+        }
+    }
 
     /// <summary>A ranking row prefab: position, user, play, score, time and date texts.</summary>
     static void SixTexts(GameObject row)
