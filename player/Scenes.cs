@@ -55,6 +55,14 @@ public static class Scenes
         ["ListRandomCards"] = new[] { S<ListRandomCardsManager>() },
         ["UpdateRandomCards"] = new[] { S<UpdateRandomCardsManager>() },
         ["DropdownSample"] = new[] { S<DropdownSample>(TwoDropdowns) },
+        ["CustomizeLevelsMain"] = new[] { S<CustomizeLevelsManager>() },
+        ["CreateCustomizeLevels"] = new[] { S<CreateCustomizeLevelsManager>() },
+        ["ListCustomizeLevels"] = new[] { S<ListCustomizeLevelsManager>() },
+        ["UpdateCustomizeLevels"] = new[] { S<UpdateCustomizeLevelsManager>() },
+        ["CustomizeGamesMain"] = new[] { S<CustomizeGamesManager>() },
+        ["CreateCustomizeGames"] = new[] { S<CreateCustomizeGamesManager>() },
+        ["ListCustomizeGames"] = new[] { S<ListCustomizeGamesManager>() },
+        ["UpdateCustomizeGames"] = new[] { S<UpdateCustomizeGamesManager>() },
     };
 
     /// <summary>DropdownSample's dropdowns hold three options; the one with a placeholder starts with none chosen.</summary>

@@ -219,8 +219,6 @@ public class ListCustomizeGamesManager : MonoBehaviour
                     if (deleteGameCommand.ExecuteNonQuery() > 0) // Verificar si se eliminó correctamente
                     {
                         transaction.Commit(); // Confirmar la eliminación
-                        // ShowPopup only handles "gameDeleted" in lower case, so this call finds
-                        // no case and shows an empty white message.
                         ShowPopup("GameDeleted"); // Mostrar mensaje de éxito
                     }
                     else
@@ -255,7 +253,7 @@ public class ListCustomizeGamesManager : MonoBehaviour
 
         switch (type)
         {
-            case "gameDeleted":
+            case "GameDeleted":
                 message = LocalizationManager.Instance.GetLocalizedText("play-delete-ok");
                 color = Color.green;
                 showCloseButton = true;
