@@ -47,7 +47,14 @@ public static class Player
         switch (words[0])
         {
             case "scene":
-                SceneManager.LoadScene(rest.Trim());
+                if (Scenes.Table.ContainsKey(rest.Trim()))
+                {
+                    SceneManager.LoadScene(rest.Trim());
+                }
+                else
+                {
+                    Console.WriteLine("No scene named " + rest.Trim());
+                }
                 break;
             case "call":
                 Call(rest);

@@ -9,12 +9,8 @@ public class CardEditorTests : GameTest
 {
     public CardEditorTests()
     {
-        Player.Start();
-        PlayerPrefs.SetInt("LoggedInUserId", 1);
-        Run("scene MainMenu");
+        StartAsAdmin();
     }
-
-    static string ActiveScene => SceneManager.GetActiveScene().name;
 
     static readonly string[] cardFields =
     {
@@ -29,8 +25,6 @@ public class CardEditorTests : GameTest
         "cardNameInput Dado", "textInputES Texto", "textInputEN Text", "optionOKInputES Bien", "optionOKInputEN Good",
         "optionKOInputES Mal", "optionKOInputEN Bad", "randomCardValueInput 20"
     };
-
-    static void Type(params string[] fields) => Run(fields.Select(f => "type " + f).ToArray());
 
     static string[] Listed(Transform content) => content.Cast<Transform>().Select(row => row.Find("CardNameText").GetComponent<TMP_Text>().text).ToArray();
 

@@ -55,6 +55,19 @@ public abstract class GameTest : IDisposable
         }
     }
 
+    /// <summary>Starts the game as the admin, at the main menu.</summary>
+    protected static void StartAsAdmin()
+    {
+        Player.Start();
+        PlayerPrefs.SetInt("LoggedInUserId", 1);
+        Run("scene MainMenu");
+    }
+
+    protected static string ActiveScene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+
+    /// <summary>Each "NAME TEXT" typed into that input field.</summary>
+    protected static void Type(params string[] fields) => Run(fields.Select(f => "type " + f).ToArray());
+
     /// <summary>The active object of that name, without making one as GameObject.Find would.</summary>
     protected static GameObject Active(string name) => Host.Objects.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
 

@@ -9,19 +9,13 @@ public class LevelGameEditorTests : GameTest
 {
     public LevelGameEditorTests()
     {
-        Player.Start();
-        PlayerPrefs.SetInt("LoggedInUserId", 1);
-        Run("scene MainMenu");
+        StartAsAdmin();
     }
-
-    static string ActiveScene => SceneManager.GetActiveScene().name;
 
     static readonly string[] texts =
     {
         "dialogueInputSpanish Empieza", "dialogueInputEnglish Start", "dialogueInputSpanishEnd Fin", "dialogueInputEnglishEnd End"
     };
-
-    static void Type(params string[] fields) => Run(fields.Select(f => "type " + f).ToArray());
 
     /// <summary>Each added panel's name and the order its dropdown shows.</summary>
     static string[] Panels(Transform content, string nameChild) => content.Cast<Transform>()

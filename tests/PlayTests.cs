@@ -15,8 +15,6 @@ public class PlayTests : GameTest
         PlayerPrefs.SetInt("LoggedInUserId", 1);
     }
 
-    static string ActiveScene => SceneManager.GetActiveScene().name;
-
     static int PlayId => PlayerPrefs.GetInt("CurrentPlayId");
 
     /// <summary>From the main menu: a new game named so, through its level intro, into the card level.</summary>

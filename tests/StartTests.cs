@@ -76,15 +76,15 @@ public class StartTests : GameTest
         Assert.Equal("Cambios guardados", config.popupMessage.text);
 
         Run("call ConfigManager.OnButtonClick", "wait 0.1");
-        Assert.Equal("MainScene", ActiveScene().name);
+        Assert.Equal("MainScene", ActiveScene);
 
         PlayerPrefs.SetString("PreviousScene", "MainMenu");
         Run("scene Configuration", "call ConfigManager.LoadPreviousScene");
-        Assert.Equal("MainMenu", ActiveScene().name);
+        Assert.Equal("MainMenu", ActiveScene);
 
         PlayerPrefs.DeleteKey("PreviousScene");
         Run("scene Configuration", "call ConfigManager.LoadPreviousScene");
-        Assert.Equal("MainMenu", ActiveScene().name);
+        Assert.Equal("MainMenu", ActiveScene);
 
         // The next start: the engine begins again and AudioManager reads the saved volumes.
         Host.Reset();
@@ -94,8 +94,6 @@ public class StartTests : GameTest
         Assert.Equal(80f, AudioManager.Instance.soundEffectSource.volume);
         Assert.Equal("", Errors);
     }
-
-    static UnityEngine.SceneManagement.Scene ActiveScene() => UnityEngine.SceneManagement.SceneManager.GetActiveScene();
 
     [Fact]
     public void MainMenuLocalizesHidesTheDeveloperButtonFromNobodyAndAsksBeforeQuitting()

@@ -10,12 +10,8 @@ public class TutorialLoadRankingTests : GameTest
 {
     public TutorialLoadRankingTests()
     {
-        Player.Start();
-        PlayerPrefs.SetInt("LoggedInUserId", 1);
-        Run("scene MainMenu");
+        StartAsAdmin();
     }
-
-    static string ActiveScene => SceneManager.GetActiveScene().name;
 
     static int[] Scores() => new[] { TutorialManager.scoreAlign, TutorialManager.scoreEmpower, TutorialManager.scoreEnergizer, TutorialManager.scoreKnowledge, TutorialManager.scoreGrowing }
         .Select(s => s.scoreValue).ToArray();
