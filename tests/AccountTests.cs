@@ -16,10 +16,11 @@ public class AccountTests : GameTest
 
     static long Users => (long)Value("SELECT COUNT(*) FROM Users");
 
-    /// <summary>Runs with the mail server setting pointed at a port where nothing listens.</summary>
+    /// <summary>Runs with the mail server settings pointed at a port of this machine where nothing listens.</summary>
     static void WithoutMailServer(Action action)
     {
-        string port = Environment.GetEnvironmentVariable("SMTP_PORT");
+        string server = Environment.GetEnvironmentVariable("SMTP_SERVER"), port = Environment.GetEnvironmentVariable("SMTP_PORT");
+        Environment.SetEnvironmentVariable("SMTP_SERVER", "localhost");
         Environment.SetEnvironmentVariable("SMTP_PORT", "1");
         try
         {
@@ -27,6 +28,7 @@ public class AccountTests : GameTest
         }
         finally
         {
+            Environment.SetEnvironmentVariable("SMTP_SERVER", server);
             Environment.SetEnvironmentVariable("SMTP_PORT", port);
         }
     }
