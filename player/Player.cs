@@ -110,7 +110,7 @@ public static class Player
         string[] parts = rest.Split(' ', 2);
         int dot = parts[0].LastIndexOf('.');
         Type type = dot > 0 ? game.GetType(parts[0].Substring(0, dot)) : null;
-        MonoBehaviour target = type == null ? null : Host.Objects.Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<MonoBehaviour>()).FirstOrDefault(type.IsInstanceOfType);
+        MonoBehaviour target = type == null ? null : UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().FirstOrDefault(type.IsInstanceOfType);
         MethodInfo method = target?.GetType().GetMethods().FirstOrDefault(m => m.Name == parts[0].Substring(dot + 1)
             && m.GetParameters().Skip(parts.Length - 1).All(p => p.HasDefaultValue) && m.GetParameters().Length >= parts.Length - 1);
         if (method == null)
@@ -145,8 +145,7 @@ public static class Player
     /// </summary>
     static void Drag(float x)
     {
-        Component card = Host.Objects.Where(g => g.activeInHierarchy)
-            .SelectMany(g => g.GetComponents<MonoBehaviour>()).FirstOrDefault(b => b is CardController || b is CardTutorialController);
+        Component card = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().FirstOrDefault(b => b is CardController || b is CardTutorialController);
         if (card == null)
         {
             Console.WriteLine("No card to drag");

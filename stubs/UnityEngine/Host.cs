@@ -61,7 +61,8 @@ namespace UnityEngine
         {
             frameCount++;
             SendMouseMessages();
-            foreach (MonoBehaviour behaviour in Behaviours().Where(b => !b.started))
+            List<MonoBehaviour> behaviours = Behaviours();
+            foreach (MonoBehaviour behaviour in behaviours.Where(b => !b.started))
             {
                 if (Runs(behaviour))
                 {
@@ -69,7 +70,7 @@ namespace UnityEngine
                     Send(behaviour, "Start");
                 }
             }
-            foreach (MonoBehaviour behaviour in Behaviours().Where(b => b.started))
+            foreach (MonoBehaviour behaviour in behaviours.Where(b => b.started))
             {
                 if (Runs(behaviour))
                 {
