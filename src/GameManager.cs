@@ -176,9 +176,10 @@ public class GameManager : MonoBehaviour
 
         PlayerPrefs.Save();
         cardGameObject.SetActive(false);
-        // Time played since the last resume is banked into accTime before the pause scene opens;
-        // ResumeGame resets lastUnpausedTime so the pause is not counted.
+        // Time played since the last resume is banked into accTime before the pause scene opens,
+        // and its start moves to now so the stretch is not counted twice.
         accTime = System.DateTime.Now - lastUnpausedTime + accTime;
+        lastUnpausedTime = System.DateTime.Now;
         SceneManager.LoadScene(scene, LoadSceneMode.Additive);
 
         EnsureSingleInstance<AudioListener>();

@@ -238,8 +238,6 @@ public class ListCustomizeGamesManager : MonoBehaviour
             }
         }
 
-        // This runs right after either result popup, so that popup is closed again at once.
-        ClosePopup();
         LoadGames(); // Recargar la lista de juegos
     }
 

@@ -169,6 +169,12 @@ public class MainMenu : MonoBehaviour
         }
     }
 
+    public void ConfirmQuit()
+    {
+        PlayButtonSound();
+        Application.Quit();
+    }
+
     public void logOut()
     {
         // Going through LoadScene also records this menu as PreviousScene.

@@ -219,8 +219,7 @@ public class RecordScreenManager: MonoBehaviour
             targetText.text = content;
             targetButton.interactable = true;
         } else {
-            // This shows the localization key itself, not a translated message.
-            targetText.text = "log-not-found";
+            targetText.text = LocalizationManager.Instance.GetLocalizedText("log-not-found");
             targetButton.interactable = false;
         }
     }

@@ -574,6 +574,23 @@ public class ResourceManager : MonoBehaviour
                 }
             }
 
+            // Nivel anterior en el orden del juego
+            int previousLevelId = 0;
+            using (IDbCommand previousCommand = connection.CreateCommand())
+            {
+                previousCommand.CommandText = "SELECT IdLevel FROM GamesLevels WHERE IdGame = @gameId AND LevelOrder < @order ORDER BY LevelOrder DESC LIMIT 1";
+                previousCommand.Parameters.Add(new SqliteParameter("@gameId", gameId));
+                previousCommand.Parameters.Add(new SqliteParameter("@order", order));
+
+                using (IDataReader reader = previousCommand.ExecuteReader())
+                {
+                    if (reader.Read())
+                    {
+                        previousLevelId = reader.GetInt32(0);
+                    }
+                }
+            }
+
             // Actualizar progreso en PlaysLevels
             using (IDbCommand updateCommand = connection.CreateCommand())
             {
@@ -615,21 +632,21 @@ public class ResourceManager : MonoBehaviour
                 // Copiar los scores del nivel anterior y resetear el tiempo del nivel
                 using (IDbCommand updateScoreCommand = connection.CreateCommand())
                 {
-                    // Other levels take the scores stored for IdLevel = levelId - 1 in this play,
-                    // meaning the level with the Id one lower, not the one before it in
-                    // LevelOrder. If that row is missing, the subqueries give NULL.
+                    // Other levels take the scores stored in this play for the level before this
+                    // one in the game's LevelOrder.
                     updateScoreCommand.CommandText = @"
                     UPDATE PlaysLevels 
-                    SET ScoreAlign = (SELECT ScoreAlign FROM PlaysLevels WHERE IdPlay = @playId AND IdLevel = @levelId - 1),
-                        ScoreEmpower = (SELECT ScoreEmpower FROM PlaysLevels WHERE IdPlay = @playId AND IdLevel = @levelId - 1),
-                        ScoreEnergize = (SELECT ScoreEnergize FROM PlaysLevels WHERE IdPlay = @playId AND IdLevel = @levelId - 1),
-                        ScoreKnowledge = (SELECT ScoreKnowledge FROM PlaysLevels WHERE IdPlay = @playId AND IdLevel = @levelId - 1),
-                        ScoreGrowing = (SELECT ScoreGrowing FROM PlaysLevels WHERE IdPlay = @playId AND IdLevel = @levelId - 1),
+                    SET ScoreAlign = (SELECT ScoreAlign FROM PlaysLevels WHERE IdPlay = @playId AND IdLevel = @previousLevelId),
+                        ScoreEmpower = (SELECT ScoreEmpower FROM PlaysLevels WHERE IdPlay = @playId AND IdLevel = @previousLevelId),
+                        ScoreEnergize = (SELECT ScoreEnergize FROM PlaysLevels WHERE IdPlay = @playId AND IdLevel = @previousLevelId),
+                        ScoreKnowledge = (SELECT ScoreKnowledge FROM PlaysLevels WHERE IdPlay = @playId AND IdLevel = @previousLevelId),
+                        ScoreGrowing = (SELECT ScoreGrowing FROM PlaysLevels WHERE IdPlay = @playId AND IdLevel = @previousLevelId),
                         GameTime =  @gameTime
                     WHERE IdPlay = @playId AND IdLevel = @levelId";
 
                     updateScoreCommand.Parameters.Add(new SqliteParameter("@playId", playId));
                     updateScoreCommand.Parameters.Add(new SqliteParameter("@levelId", levelId));
+                    updateScoreCommand.Parameters.Add(new SqliteParameter("@previousLevelId", previousLevelId));
                     updateScoreCommand.Parameters.Add(new SqliteParameter("@gameTime", TimeSpan.Zero)); // ⚡ gameTime a cero
                     updateScoreCommand.ExecuteNonQuery();
                 }

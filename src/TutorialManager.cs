@@ -218,6 +218,7 @@ public class TutorialManager : MonoBehaviour
 
         // Acumular el tiempo de juego de la sesión actual
         accTime += DateTime.Now - lastUnpausedTime;
+        lastUnpausedTime = DateTime.Now;
         // Cargar el menú de ranking en modo aditivo, sin cerrar la escena de juego
         SceneManager.LoadScene(scene, LoadSceneMode.Additive);
         EnsureSingleInstance<AudioListener>();

@@ -98,5 +98,15 @@ public abstract class GameTest : IDisposable
 
     protected static object Value(string sql) => Sql(sql).Select(r => r[0]).FirstOrDefault();
 
+    protected static int PlayId => PlayerPrefs.GetInt("CurrentPlayId");
+
+    /// <summary>The five scores the running level holds.</summary>
+    protected static int[] Scores() => new[] { GameManager.scoreAlign, GameManager.scoreEmpower, GameManager.scoreEnergizer, GameManager.scoreKnowledge, GameManager.scoreGrowing }
+        .Select(s => s.scoreValue).ToArray();
+
+    /// <summary>The five scores stored for a level of the current play.</summary>
+    protected static int[] Stored(int level) => Sql($"SELECT ScoreAlign, ScoreEmpower, ScoreEnergize, ScoreKnowledge, ScoreGrowing FROM PlaysLevels WHERE IdPlay = {PlayId} AND IdLevel = {level}")
+        .Single().Select(Convert.ToInt32).ToArray();
+
     protected string Errors => string.Join("\n", log.ToString().Split('\n').Where(l => l.StartsWith("[Exception]") || l.StartsWith("[Error]")));
 }

@@ -189,6 +189,7 @@ public class LevelGameEditorTests : GameTest
         Assert.Equal("¿Quieres borrar Mi juego?", list.popupMessage.text);
         Run("press acceptButton");
         Assert.Equal("Borrado correctamente", list.popupMessage.text);
+        Assert.True(list.modalNotificationCanvas.activeSelf);
         Assert.Equal(0L, Value($"SELECT COUNT(*) FROM Games WHERE Id = {game}"));
         Assert.Equal(0L, Value($"SELECT COUNT(*) FROM GamesLevels WHERE IdGame = {game}"));
 
@@ -222,7 +223,9 @@ public class LevelGameEditorTests : GameTest
         Assert.Equal("Luis", GameManager.Instance.characterName.text);
         Run("drag 3", "wait 0.1", "call LevelRankingManager.Continue", "call EndLevelManager.Continue", "wait 0.1");
         Assert.Equal("Tutorial", Script<StartLevelManager>().storyTitle.text);
-        Run("call StartLevelManager.StartGame", "wait 0.1", "drag 3", "drag 3", "drag 3", "wait 0.1", "call LevelRankingManager.Continue", "call EndLevelManager.Continue", "wait 0.1");
+        Run("call StartLevelManager.StartGame", "wait 0.1", "drag 3", "drag 3", "drag 3", "wait 0.1", "call LevelRankingManager.OnButtonClick Repeat", "wait 0.1");
+        Assert.Equal(Stored(4), Scores());
+        Run("drag 3", "drag 3", "drag 3", "wait 0.1", "call LevelRankingManager.Continue", "call EndLevelManager.Continue", "wait 0.1");
         Assert.Equal("Mi juego", Script<EndGameManager>().storyTitle.text);
         Run("call EndGameManager.Continue", "wait 0.1");
         Assert.Equal("EndGameRanking", ActiveScene);

@@ -15,20 +15,12 @@ public class PlayTests : GameTest
         PlayerPrefs.SetInt("LoggedInUserId", 1);
     }
 
-    static int PlayId => PlayerPrefs.GetInt("CurrentPlayId");
-
     /// <summary>From the main menu: a new game named so, through its level intro, into the card level.</summary>
     static void PlayNewGame(string name)
     {
         Run("scene MainMenu", "call MainMenu.LoadScene StartGame", "wait 0.1", "type gameNameInput " + name,
             "call StartGameManager.StartGame", "wait 0.1", "call StartLevelManager.StartGame", "wait 0.1");
     }
-
-    static int[] Scores() => new[] { GameManager.scoreAlign, GameManager.scoreEmpower, GameManager.scoreEnergizer, GameManager.scoreKnowledge, GameManager.scoreGrowing }
-        .Select(s => s.scoreValue).ToArray();
-
-    static int[] Stored(int level) => Sql($"SELECT ScoreAlign, ScoreEmpower, ScoreEnergize, ScoreKnowledge, ScoreGrowing FROM PlaysLevels WHERE IdPlay = {PlayId} AND IdLevel = {level}")
-        .Single().Select(Convert.ToInt32).ToArray();
 
     [Fact]
     public void ANewGameShowsTheStoryChecksTheNameAndMakesThePlayWithItsLevels()
@@ -205,7 +197,7 @@ public class PlayTests : GameTest
         Assert.StartsWith("El primer día\n\nCard 4:", history.lvl1Text.text);
         Assert.True(history.lvl1Button.interactable);
         Assert.False(history.lvl2Button.interactable);
-        Assert.Equal("log-not-found", history.lvl2Text.text);
+        Assert.Equal("Aún no hay registro de este nivel", history.lvl2Text.text);
         Run("call RecordScreenManager.ShowTab lvl2");
         Assert.True(history.lvl2Tab.activeSelf && !history.lvl1Tab.activeSelf);
     }

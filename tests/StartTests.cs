@@ -111,6 +111,8 @@ public class StartTests : GameTest
         Assert.Equal("¿Seguro que quieres salir del juego?", menu.popupMessage.text);
         Run("call MainMenu.ClosePopup");
         Assert.False(menu.modalNotificationCanvas.activeSelf);
+        Run("call MainMenu.ConfirmQuit");
+        Assert.True(Host.QuitRequested);
         Assert.Equal("", Errors);
     }
 
