@@ -73,10 +73,24 @@ public static class Player
                 });
                 break;
             case "type":
-                With<TMP_InputField>(rest, (input, text) => input.text = text);
+                With<TMP_InputField>(rest, (input, text) =>
+                {
+                    input.Select();
+                    input.text = text;
+                });
                 break;
             case "pick":
                 With<TMP_Dropdown>(rest, (dropdown, index) => dropdown.value = int.Parse(index));
+                break;
+            case "key":
+                if (Enum.TryParse(rest.Trim(), out KeyCode key))
+                {
+                    Host.Key(key);
+                }
+                else
+                {
+                    Console.WriteLine("No key named " + rest.Trim());
+                }
                 break;
             case "drag":
                 Drag(float.Parse(rest, CultureInfo.InvariantCulture));
@@ -177,7 +191,7 @@ public static class Player
 
     static void Show(GameObject g, string indent)
     {
-        string text = string.Concat(g.GetComponents<TMP_InputField>().Select(i => " input \"" + i.text + "\"")
+        string text = string.Concat(g.GetComponents<TMP_InputField>().Select(i => " input \"" + i.text + "\"" + (i.isFocused ? " (focused)" : ""))
             .Concat(g.GetComponents<TMP_Dropdown>().Select(d => " dropdown \"" + d.captionText.text + "\""))
             .Concat(g.GetComponents<TMP_Text>().Select(t => " \"" + t.text + "\""))
             .Concat(g.GetComponents<Slider>().Select(s => " slider " + s.value.ToString(CultureInfo.InvariantCulture)))

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -54,6 +55,27 @@ public class AccountTests : GameTest
         Assert.Equal("No se pudo enviar el correo de confirmación", Popup);
         Assert.Equal(1L, Value("SELECT COUNT(*) FROM Users WHERE Email = 'beto@example.com'"));
         Assert.Equal("", Errors);
+    }
+
+    [Fact]
+    public void TabMovesThroughTheRegisterFieldsAndReturnRegistersOnceAllAreFilled()
+    {
+        string address = "eva" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
+        Run("scene Register", "type username Eva");
+        RegisterManager register = Script<RegisterManager>();
+        foreach (TMP_InputField next in new[] { register.email, register.password, register.confPassword })
+        {
+            Run("key Tab");
+            Assert.True(next.isFocused);
+        }
+
+        Run("type email " + address, "type password secreto", "key Return");
+        Assert.Equal(0L, Value($"SELECT COUNT(*) FROM Users WHERE Email = '{address}'"));
+
+        Run("type confPassword secreto", "key Return");
+        Assert.Equal("Usuario registrado", Popup);
+        Assert.Equal("Eva", Value($"SELECT Name FROM Users WHERE Email = '{address}'"));
+        Assert.Contains(Directory.GetFiles(Path.Combine(Environment.GetEnvironmentVariable("SMTP_MAILDIR"), "new")), f => File.ReadAllText(f).Contains("To: " + address));
     }
 
     [Fact]

@@ -319,14 +319,15 @@ namespace UnityEngine
     public static class Input
     {
         internal static bool held, down, up;
+        internal static KeyCode? key;
 
         public static Vector3 mousePosition { get; internal set; }
         public static bool GetMouseButton(int button) => button == 0 && held;
         public static bool GetMouseButtonDown(int button) => button == 0 && down;
         public static bool GetMouseButtonUp(int button) => button == 0 && up;
 
-        /// <summary>The player has no keyboard command, so no key is ever down.</summary>
-        public static bool GetKeyDown(KeyCode key) => false;
+        /// <summary>True during the one frame after Host.Key pressed that key.</summary>
+        public static bool GetKeyDown(KeyCode key) => Input.key == key;
     }
 
     public class Camera : Behaviour

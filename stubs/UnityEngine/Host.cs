@@ -53,6 +53,8 @@ namespace UnityEngine
             Input.held = held;
         }
 
+        public static void Key(KeyCode key) => Input.key = key;
+
         /// <summary>
         /// One frame: mouse messages, pending Starts, Updates, coroutines whose wait is over, then the
         /// frame's destroys.
@@ -91,6 +93,7 @@ namespace UnityEngine
             }
             destroyQueue.Clear();
             Input.down = Input.up = false;
+            Input.key = null;
             Time.time += FrameStep;
         }
 
@@ -129,6 +132,7 @@ namespace UnityEngine
             Time.time = 0f;
             Mouse(default, false);
             Input.down = Input.up = false;
+            Input.key = null;
             QuitRequested = false;
         }
 
