@@ -13,7 +13,7 @@ public class TutorialLoadRankingTests : GameTest
         StartAsAdmin();
     }
 
-    static int[] Scores() => new[] { TutorialManager.scoreAlign, TutorialManager.scoreEmpower, TutorialManager.scoreEnergizer, TutorialManager.scoreKnowledge, TutorialManager.scoreGrowing }
+    static int[] TutorialScores() => new[] { TutorialManager.scoreAlign, TutorialManager.scoreEmpower, TutorialManager.scoreEnergizer, TutorialManager.scoreKnowledge, TutorialManager.scoreGrowing }
         .Select(s => s.scoreValue).ToArray();
 
     static string[][] Rows(Transform content) => content.Cast<Transform>()
@@ -26,10 +26,10 @@ public class TutorialLoadRankingTests : GameTest
         TutorialManager tutorial = TutorialManager.Instance;
         Assert.Equal("Tutorial", tutorial.levelName.text);
         Assert.Equal("Arrastra esta carta a la derecha para aceptar.", tutorial.cardText.text);
-        Assert.Equal(new[] { 50, 50, 50, 50, 50 }, Scores());
+        Assert.Equal(new[] { 50, 50, 50, 50, 50 }, TutorialScores());
 
         Run("drag 3");
-        Assert.Equal(new[] { 55, 50, 50, 50, 50 }, Scores());
+        Assert.Equal(new[] { 55, 50, 50, 50, 50 }, TutorialScores());
         Assert.Equal("+5 Alinear", tutorial.historyRecordGood.text);
         Assert.StartsWith("Total: <color=#FFFF00>51</color>", Script<ScoreDisplayTutorial>().totalScoreText.text);
         Assert.Equal(0.55f, Script<InterfaceTutorialManager>().scoreAlign.fillAmount, 3);
@@ -47,7 +47,7 @@ public class TutorialLoadRankingTests : GameTest
         Assert.True(tutorial.cardGameObject.activeSelf);
 
         Run("drag -3");
-        Assert.Equal(new[] { 55, 55, 50, 50, 50 }, Scores());
+        Assert.Equal(new[] { 55, 55, 50, 50, 50 }, TutorialScores());
         Assert.Equal("Marta", tutorial.characterName.text);
         Run("drag 3", "wait 0.1");
         Assert.Equal("StartGame", ActiveScene);
