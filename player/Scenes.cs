@@ -27,7 +27,7 @@ public static class Scenes
     {
         ["MainScene"] = new[] { S<MainScene>(m => m.modalNotificationCanvas.SetActive(false)), S<SettingsManager>() },
         ["Configuration"] = new[] { S<ConfigManager>(), S<SettingsManager>() },
-        ["MainMenu"] = new[] { S<MainMenu>() },
+        ["MainMenu"] = new[] { S<MainMenu>(m => Label(GameObject.Find("ButtonMenuCustomize"), "ButtonMenuCustomizeText")) },
         ["Login"] = new[] { S<LoginManager>() },
         ["Register"] = new[] { S<RegisterManager>() },
         ["StartGame"] = new[] { S<StartGameManager>(TwoAudioSources) },
@@ -52,12 +52,12 @@ public static class Scenes
         ["UpdateCustomizeCards"] = new[] { S<UpdateCustomizeCardsManager>() },
         ["RandomCardsMain"] = new[] { S<RandomCardsManager>() },
         ["CreateRandomCards"] = new[] { S<RandomCardCreatorManager>() },
-        ["ListRandomCards"] = new[] { S<ListRandomCardsManager>() },
+        ["ListRandomCards"] = new[] { S<ListRandomCardsManager>(m => Popup(m.modalNotificationCanvas, m.acceptButton, m.closeButton)) },
         ["UpdateRandomCards"] = new[] { S<UpdateRandomCardsManager>() },
         ["DropdownSample"] = new[] { S<DropdownSample>(TwoDropdowns) },
         ["CustomizeLevelsMain"] = new[] { S<CustomizeLevelsManager>() },
         ["CreateCustomizeLevels"] = new[] { S<CreateCustomizeLevelsManager>() },
-        ["ListCustomizeLevels"] = new[] { S<ListCustomizeLevelsManager>() },
+        ["ListCustomizeLevels"] = new[] { S<ListCustomizeLevelsManager>(m => Popup(m.modalNotificationCanvas, m.acceptButton, m.closeButton)) },
         ["UpdateCustomizeLevels"] = new[] { S<UpdateCustomizeLevelsManager>() },
         ["CustomizeGamesMain"] = new[] { S<CustomizeGamesManager>() },
         ["CreateCustomizeGames"] = new[] { S<CreateCustomizeGamesManager>() },
@@ -88,6 +88,18 @@ public static class Scenes
             Child(row.transform, column + "Text").AddComponent<TMPro.TextMeshProUGUI>();
         }
     }
+
+    /// <summary>The popup's accept and close buttons sit on its canvas, each with its label.</summary>
+    static void Popup(GameObject canvas, GameObject acceptButton, GameObject closeButton)
+    {
+        acceptButton.transform.SetParent(canvas.transform, false);
+        closeButton.transform.SetParent(canvas.transform, false);
+        Label(acceptButton, "ButtonAcceptText");
+        Label(closeButton, "ButtonCloseText");
+    }
+
+    /// <summary>A button's label is a text child of the button.</summary>
+    static void Label(GameObject button, string name) => Child(button.transform, name).AddComponent<TMPro.TextMeshProUGUI>();
 
     /// <summary>The story screens take their typing and button sounds from GetComponents&lt;AudioSource&gt;().</summary>
     static void TwoAudioSources(MonoBehaviour screen)

@@ -9,7 +9,7 @@ public class ConfigManager : MonoBehaviour
     [Header("Settings Sliders")]
     public Slider soundSlider;
     public Slider musicSlider;
-    private float defaultVolume = 50f;
+    private float defaultVolume = 0.5f;
 
     [Header("Modal PopUp")]
     public GameObject modalNotificationCanvas;
@@ -200,7 +200,7 @@ public class ConfigManager : MonoBehaviour
                 }
                 else
                 {
-                    Destroy(instances[i].gameObject); 
+                    Destroy(instances[i]); 
                 }
             }
         }

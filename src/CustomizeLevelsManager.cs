@@ -82,11 +82,11 @@ public class ListCustomizeLevelsManager : MonoBehaviour
         GameObject.Find("GameScreenTitle").GetComponent<TMP_Text>().text = LocalizationManager.Instance.GetLocalizedText("title-game");
         GameObject.Find("CustomizeLevelsSubTitle").GetComponent<TMP_Text>().text = LocalizationManager.Instance.GetLocalizedText("customized-levels-edit-delete-title");
         GameObject.Find("ButtonBackText").GetComponent<TMP_Text>().text = LocalizationManager.Instance.GetLocalizedText("button-back");
-        // Accept and close labels are only findable while their buttons are active.
-        if(acceptButton.activeSelf){
+        // Accept and close labels are only findable while their buttons and the popup are active.
+        if(acceptButton.activeInHierarchy){
             GameObject.Find("ButtonAcceptText").GetComponent<TMP_Text>().text = LocalizationManager.Instance.GetLocalizedText("button-ok");
         }
-		if (closeButton.activeSelf) {
+		if (closeButton.activeInHierarchy) {
 				GameObject.Find("ButtonCloseText").GetComponent<TMP_Text>().text = LocalizationManager.Instance.GetLocalizedText("button-close");
 			}
         LoadLevels();

@@ -27,6 +27,7 @@ public class EndLevelManager : MonoBehaviour
 
     private LevelFinalInfo levelSelected;
     private Coroutine typingCoroutine; // Reiniciar el efecto de escritura si se cambia de nivel
+    private bool isContinuing = false;   // Continue ya pulsado: la escena se está cargando
     /// <summary>
     /// Order matters here: the connection string must be set before getLevelInfo runs, and
     /// levelSelected must be loaded before LanguageConfig, which renders it.
@@ -194,10 +195,17 @@ public class EndLevelManager : MonoBehaviour
 
     /// <summary>
     /// The next level id is computed before the play's current level is changed, because
-    /// GetNextLevelId reads IdCurrentLevel from Plays.
+    /// GetNextLevelId reads IdCurrentLevel from Plays. A second press while the scene loads does
+    /// nothing, so the play moves on one level only.
     /// </summary>
     public void Continue()
     {
+        if (isContinuing)
+        {
+            return;
+        }
+        isContinuing = true;
+
         // Obtenemos el id de la partida actual
         int playId = PlayerPrefs.GetInt("CurrentPlayId");
 

@@ -16,8 +16,7 @@ public class GameManager : MonoBehaviour
 
     void Awake()
     {
-        // A second copy is destroyed, but the rest of Awake still runs on it, so every step below
-        // also runs for the copy being removed.
+        // A second copy is destroyed and returns at once, so none of the steps below runs for it.
         if (Instance == null)
         {
             Instance = this;
@@ -26,6 +25,7 @@ public class GameManager : MonoBehaviour
         else
         {
             Destroy(gameObject);
+            return;
         }
         // Time counting starts here; paused spans are kept out by adding them to accTime only
         // while unpaused.
@@ -119,7 +119,7 @@ public class GameManager : MonoBehaviour
 
     /// <summary>
     /// Keeps only the first found component of type T. EventSystems are disabled rather than
-    /// destroyed; other types lose their whole GameObject.
+    /// destroyed; other types lose only that component.
     /// </summary>
     private void EnsureSingleInstance<T>() where T : Component
     {
@@ -134,7 +134,7 @@ public class GameManager : MonoBehaviour
                 }
                 else
                 {
-                    Destroy(instances[i].gameObject);
+                    Destroy(instances[i]);
                 }
             }
         }
@@ -336,7 +336,8 @@ public class GameManager : MonoBehaviour
 
     public TimeSpan GetElapsedTime()
     {
-        currentGameTime = accTime + (System.DateTime.Now - lastUnpausedTime); //tiempo total transcurrido
+        // While paused (the card hidden by LoadSceneNoQuit) the played time is all in accTime.
+        currentGameTime = accTime + (cardGameObject.activeSelf ? System.DateTime.Now - lastUnpausedTime : TimeSpan.Zero); //tiempo total transcurrido
         return currentGameTime;
     }
 

@@ -82,6 +82,7 @@ public class InfoScreenManager : MonoBehaviour
         GameObject.Find("RankingButtonText").GetComponent<TMP_Text>().text = LocalizationManager.Instance.GetLocalizedText("info-title-ranking");
         GameObject.Find("CharactersButtonText").GetComponent<TMP_Text>().text = LocalizationManager.Instance.GetLocalizedText("customized-cards-characters");
         GameObject.Find("PillarsButtonText").GetComponent<TMP_Text>().text = LocalizationManager.Instance.GetLocalizedText("pillars");
+        GameObject.Find("ManagementButtonText").GetComponent<TMP_Text>().text = LocalizationManager.Instance.GetLocalizedText("info-title-management");
 
         // Redraws the open tab's body text in the new language, because only ShowTab sets that
         // text.
@@ -229,8 +230,8 @@ public class InfoScreenManager : MonoBehaviour
 
     /// <summary>
     /// Keeps the first instance returned and removes the rest; extra event systems are only
-    /// deactivated, other types have their whole GameObject destroyed, which also removes anything
-    /// else on it.
+    /// deactivated, for other types only the component is destroyed, so the rest of its object
+    /// stays.
     /// </summary>
     void EnsureSingleInstance<T>() where T : Component
     {
@@ -245,7 +246,7 @@ public class InfoScreenManager : MonoBehaviour
                 }
                 else
                 {
-                    Destroy(components[i].gameObject);
+                    Destroy(components[i]);
                 }
             }
         }

@@ -61,13 +61,13 @@ public class ListCustomizeCardsManager : MonoBehaviour
         GameObject.Find("ButtonBackText").GetComponent<TMP_Text>().text = textoBoton;
 
         //Comprobar si esta activado traducir
-        if (acceptButton.activeSelf)
+        if (acceptButton.activeInHierarchy)
         {
             GameObject.Find("ButtonAcceptText").GetComponent<TMP_Text>().text = LocalizationManager.Instance.GetLocalizedText("button-ok");
         }
 
         //Comprobar si esta activado traducir
-        if (closeButton.activeSelf)
+        if (closeButton.activeInHierarchy)
         {
             GameObject.Find("ButtonCloseText").GetComponent<TMP_Text>().text = LocalizationManager.Instance.GetLocalizedText("button-close");
         }

@@ -51,11 +51,11 @@ public class ListCustomizeGamesManager : MonoBehaviour
         GameObject.Find("CustomizeGamesSubTitle").GetComponent<TMP_Text>().text = LocalizationManager.Instance.GetLocalizedText("customized-games-edit-delete-title");
         GameObject.Find("ButtonBackText").GetComponent<TMP_Text>().text = LocalizationManager.Instance.GetLocalizedText("button-back");
         
-        if(acceptButton.activeSelf){
+        if(acceptButton.activeInHierarchy){
              GameObject.Find("ButtonAcceptText").GetComponent<TMP_Text>().text = LocalizationManager.Instance.GetLocalizedText("button-ok");
         }
 
-         if(closeButton.activeSelf){
+         if(closeButton.activeInHierarchy){
             GameObject.Find("ButtonCloseText").GetComponent<TMP_Text>().text = LocalizationManager.Instance.GetLocalizedText("button-close");
         }
 

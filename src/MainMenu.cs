@@ -96,8 +96,13 @@ public class MainMenu : MonoBehaviour
         GameObject.Find("ButtonLoadGameText").GetComponent<TMP_Text>().text = 
             LocalizationManager.Instance.GetLocalizedText("load-game"); 
 
-        GameObject.Find("ButtonMenuCustomizeText").GetComponent<TMP_Text>().text = 
-            LocalizationManager.Instance.GetLocalizedText("develop-menu"); 
+        // Hidden from non-admins, the button's label can no longer be found.
+        GameObject buttonMenuCustomizeText = GameObject.Find("ButtonMenuCustomizeText");
+        if (buttonMenuCustomizeText != null)
+        {
+            buttonMenuCustomizeText.GetComponent<TMP_Text>().text = 
+                LocalizationManager.Instance.GetLocalizedText("develop-menu"); 
+        }
     }
 
     /// <summary>

@@ -218,7 +218,7 @@ public class PauseManager : MonoBehaviour
                 }
                 else
                 {
-                    Destroy(components[i].gameObject);
+                    Destroy(components[i]);
                 }
             }
         }

@@ -111,9 +111,12 @@ public class RandomCardCreatorManager : MonoBehaviour
         if(scoringPanel.activeSelf)
         {
             // ShowTab("scoring") re-queries the database through LoadPillars, so
-            // UpdatePillarsDropdown then rebuilds the same list a second time.
+            // UpdatePillarsDropdown then rebuilds the same list a second time. The pillar the user
+            // picked is kept.
+            int selectedPillar = pillarsDropdown.value;
             ShowTab("scoring");
             UpdatePillarsDropdown();
+            pillarsDropdown.value = selectedPillar;
         }
     }
     private void OnDestroy()

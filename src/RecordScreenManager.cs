@@ -184,8 +184,8 @@ public class RecordScreenManager: MonoBehaviour
     }
 
     /// <summary>
-    /// Keeps the first instance found; extra event systems are deactivated, other duplicates
-    /// destroyed with their GameObject.
+    /// Keeps the first instance found; extra event systems are deactivated, other duplicate
+    /// components destroyed.
     /// </summary>
     void EnsureSingleInstance<T>() where T : Component
     {
@@ -200,7 +200,7 @@ public class RecordScreenManager: MonoBehaviour
                 }
                 else
                 {
-                    Destroy(components[i].gameObject);
+                    Destroy(components[i]);
                 }
             }
         }

@@ -235,13 +235,13 @@ public class RegisterManager : MonoBehaviour {
         string body = this.contentEmail + " " + recipientEmail + " - " + userName;
 
         try {
-            MailMessage mail = new MailMessage();
+            using MailMessage mail = new MailMessage();
             mail.From = new MailAddress(senderEmail);
             mail.To.Add(recipientEmail);
             mail.Subject = subject;
             mail.Body = body;
 
-            SmtpClient smtpClient = new SmtpClient(smtpServer, smtpPort) {
+            using SmtpClient smtpClient = new SmtpClient(smtpServer, smtpPort) {
                 Credentials = new NetworkCredential(senderEmail, senderPassword),
                 EnableSsl = true
             };

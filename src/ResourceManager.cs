@@ -239,14 +239,14 @@ public class ResourceManager : MonoBehaviour
 
             using (IDbCommand command = connection.CreateCommand())
             {
-                // The total time is stored as "hh:mm:ss" text, the same form GetCurrentPlayTime
-                // parses back.
+                // The total time is stored as "hh:mm:ss" text, with "d." before it from a day on,
+                // the same form GetCurrentPlayTime parses back.
                 command.CommandText = @"
                 UPDATE Plays 
                 SET GameTime = @totalElapsedTime
                 WHERE Id = @playId";
 
-                command.Parameters.Add(new SqliteParameter("@totalElapsedTime", totalElapsedTime.ToString(@"hh\:mm\:ss")));
+                command.Parameters.Add(new SqliteParameter("@totalElapsedTime", totalElapsedTime.ToString(totalElapsedTime.Days > 0 ? @"d\.hh\:mm\:ss" : @"hh\:mm\:ss")));
                 command.Parameters.Add(new SqliteParameter("@playId", playId));
 
                 command.ExecuteNonQuery();
@@ -289,7 +289,7 @@ public class ResourceManager : MonoBehaviour
 
                 command.Parameters.Add(new SqliteParameter("@playName", playName));
                 command.Parameters.Add(new SqliteParameter("@levelId", levelId));
-                command.Parameters.Add(new SqliteParameter("@totalElapsedTime", totalElapsedTime.ToString(@"hh\:mm\:ss"))); // Añadir el tiempo total de juego
+                command.Parameters.Add(new SqliteParameter("@totalElapsedTime", totalElapsedTime.ToString(totalElapsedTime.Days > 0 ? @"d\.hh\:mm\:ss" : @"hh\:mm\:ss"))); // Añadir el tiempo total de juego
                 command.Parameters.Add(new SqliteParameter("@userId", userId));
                 command.Parameters.Add(new SqliteParameter("@gameId", gameId));
 

@@ -365,6 +365,12 @@ public class StartGameManager : MonoBehaviour
         {
             modalNotificationCanvas.SetActive(true);
         }
+
+        // Set once the popup is shown, since Find skips inactive objects.
+        if (closeButton.activeInHierarchy)
+        {
+            GameObject.Find("ButtonCloseText").GetComponent<TMP_Text>().text = LocalizationManager.Instance.GetLocalizedText("button-close");
+        }
     }
     private void PlayButtonSound()
     {

@@ -89,8 +89,8 @@ public class TutorialManager : MonoBehaviour
 
     private void Awake()
     {
-        // The duplicate still runs the rest of Awake after Destroy, because Destroy only takes
-        // effect at the end of the frame.
+        // Destroy only takes effect at the end of the frame, so the duplicate returns at once and
+        // leaves the shared scores and card to the instance that stays.
         if (Instance == null)
         {
             Instance = this;
@@ -99,6 +99,7 @@ public class TutorialManager : MonoBehaviour
         else
         {
             Destroy(gameObject);
+            return;
         }
 
         // Cuando se crea el objeto, guardar la hora actual de inicio (o de reanudación)
@@ -164,7 +165,7 @@ public class TutorialManager : MonoBehaviour
 
     /// <summary>
     /// Keeps the first component found and acts on every other one. EventSystems are only
-    /// deactivated so their object stays alive; the others have their whole GameObject destroyed.
+    /// deactivated so their object stays alive; for the others only the component is destroyed.
     /// </summary>
     private void EnsureSingleInstance<T>() where T : Component
     {
@@ -180,7 +181,7 @@ public class TutorialManager : MonoBehaviour
                 }
                 else
                 {
-                    Destroy(instances[i].gameObject);
+                    Destroy(instances[i]);
                 }
             }
         }
@@ -414,9 +415,9 @@ public class TutorialManager : MonoBehaviour
     // Ahora, GetElapsedTime devuelve el tiempo acumulado hasta ahora
     public TimeSpan GetElapsedTime()
     {
-        // Includes the stretch still running, so calling this while the game is paused by
-        // LoadSceneNoQuit also counts the time since the pause.
-        currentGameTime = accTime + (DateTime.Now - lastUnpausedTime);
+        // Includes the stretch still running; while paused by LoadSceneNoQuit (the card hidden)
+        // the played time is all in accTime.
+        currentGameTime = accTime + (cardGameObject.activeSelf ? DateTime.Now - lastUnpausedTime : TimeSpan.Zero);
         return currentGameTime;
     }
 

@@ -585,6 +585,11 @@ public class UpdateCustomizeCardsManager : MonoBehaviour
                 color = Color.red;
                 closeButtonActive = true;
                 break;
+            case "ErrorLoadingData":
+                message = LocalizationManager.Instance.GetLocalizedText("error-loading-data");
+                color = Color.red;
+                closeButtonActive = true;
+                break;
         }
 
         // The null checks let the popup be triggered even when a reference is unassigned in the

@@ -150,9 +150,12 @@ public class UpdateCustomizeGamesManager : MonoBehaviour
 
         if (level == null)
         {
+            // Nothing to add when the user has no levels.
+            if (levelDropdown.options.Count == 0)
+            {
+                return;
+            }
             int selectedIndex = levelDropdown.value;
-            // Throws when the dropdown is empty (the user has no levels), because the index is
-            // used without a bounds check.
             level = availableLevels[selectedIndex];
         }
 
@@ -259,6 +262,9 @@ public class UpdateCustomizeGamesManager : MonoBehaviour
         using (IDbConnection connection = new SqliteConnection(this.connection))
         {
             connection.Open();
+            // One transaction: it commits at the end, and a failure on the way rolls it back, so
+            // the game keeps its old levels.
+            using IDbTransaction transaction = connection.BeginTransaction();
 
             // Actualizar los datos de la partida en la tabla Games
             using (IDbCommand command = connection.CreateCommand())
@@ -287,8 +293,7 @@ public class UpdateCustomizeGamesManager : MonoBehaviour
             using (IDbCommand deleteCommand = connection.CreateCommand())
             {
                 // Existing links are deleted first and then reinserted, so the stored set always
-                // matches the panels. This runs without a transaction, so a failure partway leaves
-                // the game with only some of its levels.
+                // matches the panels.
                 deleteCommand.CommandText = "DELETE FROM GamesLevels WHERE IdGame = @GameId";
                 deleteCommand.Parameters.Add(new SqliteParameter("@GameId", editingGameId));
                 deleteCommand.ExecuteNonQuery();
@@ -300,7 +305,8 @@ public class UpdateCustomizeGamesManager : MonoBehaviour
                 // Obtener el nombre del nivel y el Id correspondiente
                 string levelName = levelPanel.transform.Find("LevelSelectedName").GetComponent<TMP_Text>().text;
                 // The level is looked up by its displayed name. If two levels share a name, this
-                // takes the first, and a name missing from availableLevels throws.
+                // takes the first, and a name missing from availableLevels throws, which rolls the
+                // save back.
                 int levelId = availableLevels.First(level => level.Name == levelName).Id;
                 // The order is read from the caption text, which holds the one-based value, not
                 // the dropdown index.
@@ -316,7 +322,7 @@ public class UpdateCustomizeGamesManager : MonoBehaviour
                     insertLevelCommand.ExecuteNonQuery();
                 }
             }
-
+            transaction.Commit();
         }
 
         //Notificación de Ok

@@ -220,8 +220,11 @@ public class UpdateCustomizeLevelsManager : MonoBehaviour
     {
         if (card == null)
         {
-            // This is the button path. It assumes availableCards is not empty, because otherwise
-            // the index throws.
+            // This is the button path; with no cards there is nothing to add.
+            if (cardDropdown.options.Count == 0)
+            {
+                return;
+            }
             int selectedIndex = cardDropdown.value;
             card = availableCards[selectedIndex];
         }
@@ -307,6 +310,9 @@ public class UpdateCustomizeLevelsManager : MonoBehaviour
         using (IDbConnection connectionSave = new SqliteConnection(connection))
         {
             connectionSave.Open();
+            // One transaction: it commits at the end, and a failure on the way rolls it back, so
+            // the level keeps its old card links.
+            using IDbTransaction transaction = connectionSave.BeginTransaction();
 
             using (IDbCommand updateLevelCommand = connectionSave.CreateCommand())
             {
@@ -341,8 +347,8 @@ public class UpdateCustomizeLevelsManager : MonoBehaviour
                 string cardName = panel.transform.Find("CardSelectedName").GetComponent<TMP_Text>().text;
 
                 // Cards are matched by display name. With duplicate names the first match wins,
-                // and a name missing from availableCards makes First throw partway through the
-                // save.
+                // and a name missing from availableCards makes First throw, which rolls the save
+                // back.
                 int cardId = availableCards.First(card => card.Name == cardName).Id;
 
                 // The stored order is the dropdown's visible caption ("1".."n"), not its index.
@@ -357,6 +363,7 @@ public class UpdateCustomizeLevelsManager : MonoBehaviour
                     insertCommand.ExecuteNonQuery();
                 }
             }
+            transaction.Commit();
         }
 
         ShowPopup("LevelSaved");

@@ -84,8 +84,11 @@ public class UpdateRandomCardsManager : MonoBehaviour
         }
         if (scoringPanel.activeSelf) 
         {
+            // The pillar the user picked is kept across the rebuilt list.
+            int selectedPillar = pillarsDropdown.value;
             ShowTab("scoring");
             UpdatePillarsDropdown();
+            pillarsDropdown.value = selectedPillar;
         }
     }
 
@@ -348,6 +351,11 @@ public class UpdateRandomCardsManager : MonoBehaviour
                 break;
             case "ErrorResponseLength":
                 message = LocalizationManager.Instance.GetLocalizedText("random-cards-error-option-length");
+                color = Color.red;
+                showCloseButton = true;
+                break;
+            case "ErrorLoadingData":
+                message = LocalizationManager.Instance.GetLocalizedText("error-loading-data");
                 color = Color.red;
                 showCloseButton = true;
                 break;

@@ -61,17 +61,17 @@ public class StartTests : GameTest
         Player.Start();
         Run("call MainScene.GoToConfigurationScene", "wait 0.1");
         ConfigManager config = Script<ConfigManager>();
-        Assert.Equal(50f, config.musicSlider.value);
-        Assert.Equal(50f, config.soundSlider.value);
+        Assert.Equal(0.5f, config.musicSlider.value);
+        Assert.Equal(0.5f, config.soundSlider.value);
         Assert.Equal("Configuración", Text("ConfigurationScreenSubTitle"));
 
-        config.musicSlider.value = 20f;
-        config.soundSlider.value = 80f;
+        config.musicSlider.value = 0.2f;
+        config.soundSlider.value = 0.8f;
         Run("call ConfigManager.SaveSettings");
-        Assert.Equal(20f, PlayerPrefs.GetFloat("MusicVolume"));
-        Assert.Equal(80f, PlayerPrefs.GetFloat("SoundEffectVolume"));
-        Assert.Equal(20f, AudioManager.Instance.musicSource.volume);
-        Assert.Equal(80f, AudioManager.Instance.soundEffectSource.volume);
+        Assert.Equal(0.2f, PlayerPrefs.GetFloat("MusicVolume"));
+        Assert.Equal(0.8f, PlayerPrefs.GetFloat("SoundEffectVolume"));
+        Assert.Equal(0.2f, AudioManager.Instance.musicSource.volume);
+        Assert.Equal(0.8f, AudioManager.Instance.soundEffectSource.volume);
         Assert.True(config.modalNotificationCanvas.activeSelf);
         Assert.Equal("Cambios guardados", config.popupMessage.text);
 
@@ -90,8 +90,8 @@ public class StartTests : GameTest
         Host.Reset();
         Player.Start();
         Host.Frame();
-        Assert.Equal(20f, AudioManager.Instance.musicSource.volume);
-        Assert.Equal(80f, AudioManager.Instance.soundEffectSource.volume);
+        Assert.Equal(0.2f, AudioManager.Instance.musicSource.volume);
+        Assert.Equal(0.8f, AudioManager.Instance.soundEffectSource.volume);
         Assert.Equal("", Errors);
     }
 

@@ -28,12 +28,12 @@ namespace UnityEngine
         public override bool Equals(object other) => other is Object o ? this == o : other is null && !Alive(this);
         public override int GetHashCode() => base.GetHashCode();
 
-        /// <summary>Takes effect at the end of the frame, then OnDestroy runs.</summary>
+        /// <summary>Takes effect at the end of the frame, then OnDestroy runs; a component is taken off its object.</summary>
         public static void Destroy(Object obj)
         {
-            if (obj is GameObject go && !Host.destroyQueue.Contains(go))
+            if ((obj is GameObject || obj is Component) && !Host.destroyQueue.Contains(obj))
             {
-                Host.destroyQueue.Add(go);
+                Host.destroyQueue.Add(obj);
             }
         }
 

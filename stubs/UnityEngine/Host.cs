@@ -14,7 +14,7 @@ namespace UnityEngine
         public const string DontDestroyScene = "DontDestroyOnLoad";
 
         internal static readonly List<GameObject> objects = new List<GameObject>();
-        internal static readonly List<GameObject> destroyQueue = new List<GameObject>();
+        internal static readonly List<Object> destroyQueue = new List<Object>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static readonly List<string> loadedScenes = new List<string>();
         internal static string contextScene;
@@ -87,9 +87,17 @@ namespace UnityEngine
                 }
             }
             coroutines.RemoveAll(c => c.done);
-            foreach (GameObject doomed in destroyQueue.ToList())
+            foreach (Object doomed in destroyQueue.ToList())
             {
-                DestroyNow(doomed);
+                if (doomed is Component component)
+                {
+                    component.destroyed = true;
+                    component.gameObject.components.Remove(component);
+                }
+                else
+                {
+                    DestroyNow((GameObject)doomed);
+                }
             }
             destroyQueue.Clear();
             Input.down = Input.up = false;
