@@ -112,6 +112,11 @@ public class CardEditorTests : GameTest
     public void TheUsersCardsAreListedEditedUnderTheirOwnNameAndDeletedAfterAsking()
     {
         Sql("INSERT INTO EventCards (IdUser, Name, CharacterName, SpriteID, DialogueES, DialogueEN, AnswerRES, AnswerREN, AnswerLES, AnswerLEN) VALUES (2, 'Ajena', 'X', 1, 'a', 'a', 'a', 'a', 'a', 'a')");
+        // Opened with no card chosen, the edit screen says so and can be closed.
+        Run("scene UpdateCustomizeCards", "wait 0.1");
+        Assert.Equal("No se pudieron cargar los datos", Script<UpdateCustomizeCardsManager>().popupMessage.text);
+        Assert.True(Script<UpdateCustomizeCardsManager>().closeButton.activeSelf);
+
         Run("scene ListCustomizeCards");
         ListCustomizeCardsManager list = Script<ListCustomizeCardsManager>();
         Assert.Equal(9, Listed(list.contentPanel).Length);
@@ -168,13 +173,18 @@ public class CardEditorTests : GameTest
         Assert.Equal("Dado", edit.cardNameInput.text);
         Assert.Equal(3, edit.pillarsDropdown.value);
         Assert.Equal("Desarrollar", edit.pillarsDropdown.captionText.text);
-        Run("pick pillarsDropdown 0", "type randomCardValueInput 0", "type optionOKInputEN Fine", "call UpdateRandomCardsManager.SaveUpdatedCard");
+        // The picked pillar stays picked through a language change.
+        Run("pick pillarsDropdown 2", "call LocalizationManager.ChangeLanguage en", "call LocalizationManager.ChangeLanguage es");
+        Run("type randomCardValueInput 0", "type optionOKInputEN Fine", "call UpdateRandomCardsManager.SaveUpdatedCard");
         Assert.Equal("Carta guardada", edit.popupMessage.text);
-        Assert.Equal(new object[] { "Dado", "Fine", 1L, 0L }, Sql("SELECT Name, OptionOKEN, PillarId, ValueDice FROM RandomCards").Single());
+        Assert.Equal(new object[] { "Dado", "Fine", 3L, 0L }, Sql("SELECT Name, OptionOKEN, PillarId, ValueDice FROM RandomCards").Single());
 
         Run("call UpdateRandomCardsManager.LoadPreviousScene", "scene ListRandomCards", "press ButtonDelete");
         Assert.Equal("¿Quieres borrar la carta Dado?", Script<ListRandomCardsManager>().popupMessage.text);
-        Run("press acceptButton");
+        // With the popup closed, a language change still relabels the rebuilt rows.
+        Run("call ListRandomCardsManager.ClosePopup", "call LocalizationManager.ChangeLanguage en", "wait 0.1");
+        Assert.Equal("Edit", Script<ListRandomCardsManager>().contentPanel.Cast<Transform>().Single().Find("ButtonEdit").GetComponentInChildren<TMP_Text>().text);
+        Run("call LocalizationManager.ChangeLanguage es", "wait 0.1", "press ButtonDelete", "press acceptButton");
         Assert.Equal("Carta borrada", Script<ListRandomCardsManager>().popupMessage.text);
         Assert.Equal(0L, Value("SELECT COUNT(*) FROM RandomCards"));
         Assert.Equal("", Errors);

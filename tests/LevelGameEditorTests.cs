@@ -92,7 +92,16 @@ public class LevelGameEditorTests : GameTest
         Run("press acceptButton");
         Assert.Equal("No puedes borrar este nivel", Script<ListCustomizeLevelsManager>().popupMessage.text);
         Assert.Equal(3L, Value("SELECT COUNT(*) FROM LevelEventCards WHERE IdLevel = 2"));
+
+        // With the popup closed, a language change still relabels the rebuilt rows.
+        Run("call ListCustomizeLevelsManager.ClosePopup", "call LocalizationManager.ChangeLanguage en", "wait 0.1");
+        Assert.Equal("Edit", Script<ListCustomizeLevelsManager>().contentPanel.Cast<Transform>().First().Find("ButtonEdit").GetComponentInChildren<TMP_Text>().text);
         Assert.Equal("", Errors);
+
+        // Saved by a user who owns none of its cards, the level fails and keeps its cards.
+        Run("scene UpdateCustomizeLevels", "call UpdateCustomizeLevelsManager.SaveLevel");
+        Assert.Contains("Sequence contains no matching element", Errors);
+        Assert.Equal(3L, Value("SELECT COUNT(*) FROM LevelEventCards WHERE IdLevel = 2"));
     }
 
     static string Snapshot() => string.Join("|", new[] { "Levels", "LevelEventCards", "Games", "GamesLevels" }.SelectMany(t => Links("SELECT * FROM " + t)));

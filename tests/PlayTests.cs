@@ -137,6 +137,10 @@ public class PlayTests : GameTest
         Run("drag 3", "call GameManager.LoadSceneNoQuit PauseMenu");
         PauseManager pause = Script<PauseManager>();
         Assert.False(GameManager.Instance.cardGameObject.activeSelf);
+        // While paused the play time stands still.
+        TimeSpan paused = GameManager.Instance.GetElapsedTime();
+        System.Threading.Thread.Sleep(20);
+        Assert.Equal(paused, GameManager.Instance.GetElapsedTime());
         Assert.Equal("Pausa", pause.saveGameInputField.text);
         Assert.Equal("Nivel: El primer día", pause.currentLevelText.text);
         Run("call PauseManager.LoadPreviousScene", "wait 0.1");
@@ -259,8 +263,11 @@ public class PlayTests : GameTest
         Run("call EndLevelManager.SkipTypingEffect");
         Assert.Equal("El equipo ya te conoce y confía un poco más en ti.", end.storyDescription.text);
 
+        // Pressed twice before the scene loads, the play still moves on one level.
+        Host.Invoke(end, end.Continue);
         Run("call EndLevelManager.Continue", "wait 0.1");
         Assert.Equal("StartLevel", ActiveScene);
+        Assert.False(PlayerPrefs.HasKey("GameFinished"));
         Assert.Equal(3L, Value($"SELECT IdCurrentLevel FROM Plays WHERE Id = {PlayId}"));
         Assert.Equal(Stored(2), Stored(3));
         Assert.Equal("La entrega", Script<StartLevelManager>().storyTitle.text);

@@ -111,6 +111,9 @@ public class StartTests : GameTest
         Assert.Equal("¿Seguro que quieres salir del juego?", menu.popupMessage.text);
         Run("call MainMenu.ClosePopup");
         Assert.False(menu.modalNotificationCanvas.activeSelf);
+        // The hidden developer button's label is skipped on a language change.
+        Run("call LocalizationManager.ChangeLanguage en");
+        Assert.Equal("New game", Text("ButtonStartGameText"));
         Run("call MainMenu.ConfirmQuit");
         Assert.True(Host.QuitRequested);
         Assert.Equal("", Errors);

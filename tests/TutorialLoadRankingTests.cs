@@ -52,6 +52,10 @@ public class TutorialLoadRankingTests : GameTest
         Run("drag 3", "wait 0.1");
         Assert.Equal("StartGame", ActiveScene);
         Assert.Null(TutorialManager.Instance);
+
+        // Loaded again while it runs, the tutorial keeps its scores.
+        Run("scene Tutorial", "wait 0.1", "drag 3", "scene Tutorial", "wait 0.1");
+        Assert.Equal(new[] { 55, 50, 50, 50, 50 }, TutorialScores());
         Assert.Equal("", Errors);
     }
 
