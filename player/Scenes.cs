@@ -32,8 +32,8 @@ public static class Scenes
         ["Register"] = new[] { S<RegisterManager>() },
         ["StartGame"] = new[] { S<StartGameManager>(TwoAudioSources) },
         ["StartLevel"] = new[] { S<StartLevelManager>(TwoAudioSources) },
-        ["MainGame"] = new[] { S<ResourceManager>(), S<GameManager>(Tune), S<CardController>(on: "cardGameObject"), S<ScoreDisplay>(), S<InterfaceManager>(), S<HoverUIHandler>() },
-        ["PauseMenu"] = new[] { S<PauseManager>() },
+        ["MainGame"] = new[] { S<ResourceManager>(), S<GameManager>(m => { Tune(m); MainCamera(); }), S<CardController>(on: "cardGameObject"), S<ScoreDisplay>(), S<InterfaceManager>(), S<HoverUIHandler>() },
+        ["PauseMenu"] = new[] { S<PauseManager>(_ => MainCamera()) },
         ["InformationGame"] = new[] { S<InfoScreenManager>() },
         ["RecordGame"] = new[] { S<RecordScreenManager>() },
         ["LevelRanking"] = new[] { S<ResourceManager>(), S<LevelRankingManager>() },
@@ -100,6 +100,9 @@ public static class Scenes
 
     /// <summary>A button's label is a text child of the button.</summary>
     static void Label(GameObject button, string name) => Child(button.transform, name).AddComponent<TMPro.TextMeshProUGUI>();
+
+    /// <summary>The scene's camera, which carries its audio listener.</summary>
+    static void MainCamera() => new GameObject("Main Camera").AddComponent<AudioListener>();
 
     /// <summary>The story screens take their typing and button sounds from GetComponents&lt;AudioSource&gt;().</summary>
     static void TwoAudioSources(MonoBehaviour screen)

@@ -137,6 +137,10 @@ public class PlayTests : GameTest
         Run("drag 3", "call GameManager.LoadSceneNoQuit PauseMenu");
         PauseManager pause = Script<PauseManager>();
         Assert.False(GameManager.Instance.cardGameObject.activeSelf);
+        // Over the game, the pause scene keeps its camera and loses only its second listener.
+        Run("wait 0.1");
+        Assert.Equal(2, Host.Objects.Count(g => g.name == "Main Camera"));
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<AudioListener>());
         // While paused the play time stands still.
         TimeSpan paused = GameManager.Instance.GetElapsedTime();
         System.Threading.Thread.Sleep(20);
