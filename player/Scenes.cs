@@ -85,7 +85,7 @@ public static class Scenes
     {
         foreach (string column in new[] { "Position", "User", "Play", "Score", "Time", "Date" })
         {
-            Child(row.transform, column + "Text").AddComponent<TMPro.TextMeshProUGUI>();
+            Label(row, column + "Text");
         }
     }
 
@@ -98,8 +98,8 @@ public static class Scenes
         Label(closeButton, "ButtonCloseText");
     }
 
-    /// <summary>A button's label is a text child of the button.</summary>
-    static void Label(GameObject button, string name) => Child(button.transform, name).AddComponent<TMPro.TextMeshProUGUI>();
+    /// <summary>A text child of the object: a button's label, a ranking row's column.</summary>
+    static void Label(GameObject parent, string name) => Child(parent.transform, name).AddComponent<TMPro.TextMeshProUGUI>();
 
     /// <summary>The scene's camera, which carries its audio listener.</summary>
     static void MainCamera() => new GameObject("Main Camera").AddComponent<AudioListener>();
