@@ -192,7 +192,7 @@ public class RegisterManager : MonoBehaviour {
     }
 
     private void SaveUser(string username, string email, string password) {
-        string passwordMD5 = HashPassword(password);
+        string passwordHash = HashPassword(password);
 
         using (IDbConnection dbConnection = new SqliteConnection(connection)) {
 
@@ -203,7 +203,7 @@ public class RegisterManager : MonoBehaviour {
                 dbCommand.CommandText = query;
                 dbCommand.Parameters.Add(new SqliteParameter("@Name", username));
                 dbCommand.Parameters.Add(new SqliteParameter("@Email", email));
-                dbCommand.Parameters.Add(new SqliteParameter("@Password", passwordMD5));
+                dbCommand.Parameters.Add(new SqliteParameter("@Password", passwordHash));
                 dbCommand.ExecuteScalar();
                 dbConnection.Close();
             }
