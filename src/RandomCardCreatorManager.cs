@@ -368,53 +368,53 @@ public class RandomCardCreatorManager : MonoBehaviour
     {
         string message = "";
         Color messageColor = Color.white;
-        bool showCloseButton1 = false;
+        bool showCloseButton = false;
 
         switch (type)
         {
             case "ErrorEmptyFields":
                 message = LocalizationManager.Instance.GetLocalizedText("register-form-errorFormatNull");
                 messageColor = Color.red;
-                showCloseButton1 = true;
+                showCloseButton = true;
                 break;
 
             case "ErrorInvalidScoreFormat":
                 message = LocalizationManager.Instance.GetLocalizedText("random-cards-error-invalid-value-format");
                 messageColor = Color.red;
-                showCloseButton1 = true;
+                showCloseButton = true;
                 break;
 
             case "ErrorCardNameExists":
                 message = LocalizationManager.Instance.GetLocalizedText("customized-cards-error-name-exists");
                 messageColor = Color.red;
-                showCloseButton1 = true;
+                showCloseButton = true;
                 break;
 
             case "CardSaved":
                 message = LocalizationManager.Instance.GetLocalizedText("customized-cards-form-OK");
                 messageColor = Color.green;
-                showCloseButton1 = true;
+                showCloseButton = true;
                 break;
             // "Loading" hides the close button, so the modal stays up until code calls ClosePopup.
             case "Loading":
                 message = LocalizationManager.Instance.GetLocalizedText("register-form-Loading");
                 messageColor = Color.blue;
-                showCloseButton1 = false;
+                showCloseButton = false;
                 break;
             case "ErrorNameLength":
                 message = LocalizationManager.Instance.GetLocalizedText("random-cards-error-name-length");
                 messageColor = Color.red;
-                showCloseButton1 = true;
+                showCloseButton = true;
                 break;
             case "ErrorDialogueLength":
                 message = LocalizationManager.Instance.GetLocalizedText("random-cards-error-text-length");
                 messageColor = Color.red;
-                showCloseButton1 = true;
+                showCloseButton = true;
                 break;
             case "ErrorResponseLength":
                 message = LocalizationManager.Instance.GetLocalizedText("random-cards-error-option-length");
                 messageColor = Color.red;
-                showCloseButton1 = true;
+                showCloseButton = true;
                 break;
         }
 
@@ -426,7 +426,7 @@ public class RandomCardCreatorManager : MonoBehaviour
 
         if (closeButton != null)
         {
-            closeButton.SetActive(showCloseButton1);
+            closeButton.SetActive(showCloseButton);
         }
 
         if (modalNotificationCanvas != null)
