@@ -317,7 +317,7 @@ public class EndLevelManager : MonoBehaviour
         using (IDbConnection conn = new SqliteConnection(connection))
         {
             conn.Open();
-            int currentLevelId = 0, gameId = 0, currentOrder = 0, nextOrder = 0;
+            int currentLevelId = 0, gameId = 0, currentOrder = 0;
 
             // Obtener el id del nivel actual de la partida y el id del juego
             using (IDbCommand cmd = conn.CreateCommand())

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using TMPro;
 using System.Data;
-using System.Runtime.InteropServices;
 using System.IO;
 
 /// <summary>
